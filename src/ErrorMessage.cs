@@ -1,0 +1,13 @@
+namespace Printer_Driver
+{
+    enum ErrorMessage
+    {
+        SUCCESS,
+        PRINTER_CONNECTION_ERROR,
+        PRINTER_ERROR,
+        CALL_SUPPORT,
+        PRINTER_CABLE_IS_DISCONNECTED_OR_THERE_IS_NO_POWER,
+        COVER_IS_OPEN_OR_THE_PRINTER_IS_OUT_OF_PAPER,
+        NO_PRINTABLE_CONTENT_FOUND
+    }
+}
