@@ -46,8 +46,8 @@ namespace Printer_Driver
                 {
                     var htmlContent = new System.IO.StreamReader(request.InputStream).ReadToEnd();
                     htmlContent = HttpUtility.UrlDecode(htmlContent, Encoding.UTF8);
-                    HandleRequest(response, htmlContent);  // do the work and send response
                     response.StatusCode = (int)HttpStatusCode.OK;
+                    HandleRequest(response, htmlContent);  // do the work and send response
                 }
                 else if (request.Url.AbsolutePath.Equals("/status", StringComparison.OrdinalIgnoreCase))
                 {
