@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Printer_Driver;
 using Xunit;
 
 namespace Printer_Driver.Tests
