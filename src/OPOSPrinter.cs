@@ -105,16 +105,18 @@ namespace Printer_Driver
                 ResultCodeExtended = checkResultCodePrinter(resultCode);
             }
 
-            printer.DeviceEnabled = false;
-            printer.ReleaseDevice();
-            printer.Close();
-
             return ResultCodeExtended;
             }
             catch (Exception ex)
             {
                 var a = ex.Message;
                 return "error = " + ex.Message;
+            }
+            finally
+            {
+                printer.DeviceEnabled = false;
+                printer.ReleaseDevice();
+                printer.Close();
             }
 
         }
@@ -149,6 +151,7 @@ namespace Printer_Driver
                     break;
 
 
+                default:
                 case 101:
                     err = ErrorMessage.PRINTER_ERROR.ToString() + "_" + resultCode.ToString() + "_" + ErrorMessage.CALL_SUPPORT.ToString();
                     break;

@@ -1,6 +1,7 @@
 // Stand-in for the OPOS POS printer control object (a device's COM control, not to be had here).
 // It prints into the text file that OPOS_PRINTER_PAPER names; OPOS_PRINTER_DESCRIPTION is its DeviceDescription.
-// Result codes: 0 success, 103 not claimed, 112 printer off or unplugged, 114 paper can't be written.
+// Result codes: 0 success, 103 not claimed, 112 printer off or unplugged or claimed by another, 114 paper can't be written.
+// As with a real device, one claim is held at a time across the process until it is released.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -9,6 +10,7 @@ namespace POS.Devices
 {
     public class OPOSPOSPrinterClass
     {
+        private static OPOSPOSPrinterClass claimant;
         private readonly string paper;
 
         public OPOSPOSPrinterClass()
@@ -21,7 +23,7 @@ namespace POS.Devices
 
         public string DeviceDescription { get; private set; }
         public int State { get; private set; } = 1; // OPOS_S_CLOSED
-        public bool Claimed { get; private set; }
+        public bool Claimed { get { return claimant == this; } }
         public bool DeviceEnabled { get; set; }
         public int ResultCode { get; private set; }
         public int CharacterSet { get; set; } = 255;
@@ -41,13 +43,15 @@ namespace POS.Devices
 
         public int ClaimDevice(int timeout)
         {
-            Claimed = Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(paper)));
+            if (claimant == null && Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(paper))))
+                claimant = this;
             return ResultCode = Claimed ? 0 : 112;
         }
 
         public int ReleaseDevice()
         {
-            Claimed = false;
+            if (Claimed)
+                claimant = null;
             return ResultCode = 0;
         }
 

@@ -62,6 +62,11 @@ namespace Printer_Driver.Tests
             Assert.Equal("PRINTER_CONNECTION_ERROR", Print("x", null));
             Assert.Equal("PRINTER_CABLE_IS_DISCONNECTED_OR_THERE_IS_NO_POWER", Print("x", Path.Combine(folder, "missing", "paper.txt")));
             Assert.Equal("COVER_IS_OPEN_OR_THE_PRINTER_IS_OUT_OF_PAPER", Print("x", folder));
+
+            // A receipt that fails midway still gives the printer back for the next one.
+            var paper = Path.Combine(folder, "paper.txt");
+            Assert.StartsWith("error = ", Print("x<BARCODE>1", paper));
+            Assert.Equal("SUCCESS", Print("x", paper));
         }
     }
 }
