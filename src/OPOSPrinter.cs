@@ -109,7 +109,6 @@ namespace Printer_Driver
             }
             catch (Exception ex)
             {
-                var a = ex.Message;
                 return "error = " + ex.Message;
             }
             finally
