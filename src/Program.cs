@@ -23,8 +23,7 @@ namespace Printer_Driver
                 var handle = GetConsoleWindow();
 
                 // Hide
-                var handles = 0;
-                ShowWindow(handle, handles);
+                ShowWindow(handle, 0);
             }
 
             string address = "http://localhost:4292";
@@ -97,9 +96,6 @@ namespace Printer_Driver
 
                 ResultCodeExtended = "error = " + ex.Message;
                 Console.WriteLine("error = " + ex.Message);
-            }
-            finally
-            {
             }
 
             if (swDebug == "1")// for debug mode
